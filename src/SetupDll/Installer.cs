@@ -67,7 +67,7 @@ namespace SetupDll
             {
                 process.StartInfo.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden;
                 process.StartInfo.CreateNoWindow = true;
-                process.StartInfo.FileName = fileName;
+                process.StartInfo.FileName = Path.Combine(targetDir, fileName);
                 process.StartInfo.Arguments = action;
                 process.StartInfo.WorkingDirectory = targetDir;
                 process.Start();
