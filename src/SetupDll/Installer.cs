@@ -117,11 +117,11 @@ namespace SetupDll
             }
         }
 
-        private int ProcessBatchFile(string p)
+        private int ProcessBatchFile(string action)
         {
             if (is64bit)
-                return LaunchBatchFile(p, WIN64_LOCATION, REGISTRY_FILE_NAME_64);
-            return LaunchBatchFile(p, WIN32_LOCATION, REGISTRY_FILE_NAME_X86);
+                return LaunchBatchFile(action, WIN64_LOCATION, REGISTRY_FILE_NAME_64);
+            return LaunchBatchFile(action, WIN32_LOCATION, REGISTRY_FILE_NAME_X86);
         }
 
         private void Installer_AfterUnInstall(object sender, InstallEventArgs e)
