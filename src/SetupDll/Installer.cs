@@ -60,7 +60,6 @@ namespace SetupDll
         #region Launch bat files
         private int LaunchBatchFile(string action, string folder, string fileName)
         {
-            int iRes = -1;
             string targetDir = Path.Combine(GetTargetDir(), folder);
             System.Diagnostics.Process process = new Process();
             try
@@ -76,14 +75,12 @@ namespace SetupDll
                     process.WaitForExit(1000);
                     Application.DoEvents();
                 }
-                iRes = process.ExitCode;
-                return iRes;
+                return process.ExitCode;
             }
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
-                iRes = -1;
-                return iRes;
+                return -1;
             }
             finally
             {
@@ -109,8 +106,7 @@ namespace SetupDll
 
         private void Installer_BeforeUnInstall(object sender, InstallEventArgs e)
         {
-            int iResult = 0;
-            iResult = ProcessBatchFile("uninstall");
+            int iResult = ProcessBatchFile("uninstall");
             if (iResult != 0)
             {
                 ShowInfoMessage("Driver has been uninstalled incorrectly. Code " + iResult.ToString());
