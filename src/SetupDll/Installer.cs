@@ -61,10 +61,10 @@ namespace SetupDll
         private int LaunchBatchFile(string action, string folder, string fileName)
         {
             string targetDir = Path.Combine(GetTargetDir(), folder);
-            System.Diagnostics.Process process = new Process();
+            Process process = new Process();
             try
             {
-                process.StartInfo.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden;
+                process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
                 process.StartInfo.CreateNoWindow = true;
                 process.StartInfo.FileName = Path.Combine(targetDir, fileName);
                 process.StartInfo.Arguments = action;
